@@ -1,0 +1,198 @@
+using System;
+using System.Collections.Generic;
+using torneTec.HostCoreServer.DataModelDisplay.Xml;
+using torneTec.HostCoreServer.Translation;
+using torneTec.HostCoreServer.DataModelDisplay;
+
+namespace torneTec.HostCoreServer.Translation
+{
+  /// <summary>
+  /// Implementation of <see cref="TranslatorPlugin"/>.
+  /// Used to translate "Adapter TreeItems".
+  /// <br/><see cref="TranslatableProperty.Name"/>: <see cref="AdapterTreeNodeItem.XmlDefinition"/>.Label
+  /// <br/><see cref="TranslatableProperty.Description"/>: <see cref="AdapterTreeNodeItem.XmlDefinition"/>.Description
+  /// <br/><see cref="TranslatableProperty.Icon"/>: <see cref="AdapterTreeNodeItem.XmlDefinition"/>.Icon
+  /// <note>Derived <see cref="AdapterTreeNodeItem"/> from <see cref="TranslatorPlugin"/> will be treaded as <paramref name="entity"/> of the respective plugin (via <see cref="IDMDataModelItem"/>).</note>
+  /// </summary>
+  [TranslatorPlugin(typeof(IAdapterTreeNode), DefaultPlugin = true)]
+  public class PropertyGridTreeItemTranslator : TranslatorPlugin
+  {
+    /// <summary>
+    /// Reports the supported TranslatableProperty
+    /// ('Name', 'Description' and 'Icon').
+    /// </summary>
+    /// <param name="property">The to be checked <see cref="TranslatableProperty"/>.</param>
+    /// <returns>True if the translatable property is supported,
+    /// otherwise false.</returns>
+    public override bool IsPropertySupported(TranslatableProperty property)
+    {
+      if (property.Equals(TranslatableProperty.Name) ||
+          property.Equals(TranslatableProperty.Description) ||
+          property.Equals(TranslatableProperty.Icon))
+      {
+        return true;
+      }
+      return false;
+    }
+
+		/// <summary>
+		/// Resolve resource file name where the respective translations are available from the <paramref name="entity"/> to be translated.
+		/// <note>For adapters this information is contained in the label, description and icon resource properties of the XML definition <see cref="AdapterTreeNodeItem.XmlDefinition"/>,
+		/// which are not null-type or empty.</note>
+		/// <note>If a Property should be able to access Resources from an Add-in, the Get methods GetResourceFilenames, GetIconFilename are to be overridden
+		/// and values from the extended entities are to be used. <see cref="IDMDataModelItem"/> </note>
+		/// <note>the mergeProject identifier (<paramref name="domain"/>) is mandatory, so the resource for the master file is always part of the output,
+		/// even if no labels for the master file are available.</note>
+		/// </summary>
+		/// <param name="entity"><see cref="AdapterTreeNodeItem"/> for which the setting should be processed.</param>
+		/// <param name="domain">Given domain, where to search for translations (mergeProject identifier).
+		/// Remark: Will be taken into account, too.</param>
+		/// <returns>List of resource file names containing the respective definitions.</returns>
+		protected override IList<string> ResolveResourceFilenames(object entity, string domain)
+    {
+      // The cast result is used without a null check, so an entity of another type fails with a
+      // NullReferenceException on the first XmlDefinition access.
+      AdapterTreeNodeItem adapterNavNode = entity as AdapterTreeNodeItem;
+      
+			// Keys act as an ordered set, so a file named by both the domain and a Label,
+			// Description or Icon reference appears once.
+			Dictionary<string, bool> resources = new Dictionary<string, bool>(4);
+
+			// The domain leads the list when it is non-empty; a null or empty domain is left out.
+			if (!string.IsNullOrEmpty(domain))
+			{
+				resources[domain] = true;
+			}
+
+			// Label is dereferenced unconditionally, so every tree item definition must contain a
+			// Label element.
+			string resource = adapterNavNode.XmlDefinition.Label.Resource;
+			if (!string.IsNullOrEmpty(resource))
+			{
+				resources[resource] = true;
+			}
+			// Description and Icon are optional; a missing element or an empty resource name
+			// contributes nothing.
+			if (adapterNavNode.XmlDefinition.Description != null)
+			{
+				resource = adapterNavNode.XmlDefinition.Description.Resource;
+				if(!string.IsNullOrEmpty(resource))
+				{ 
+					resources[resource] = true;
+				}
+			}
+			if (adapterNavNode.XmlDefinition.Icon != null)
+			{
+				resource = adapterNavNode.XmlDefinition.Icon.Resource;
+				if(!string.IsNullOrEmpty(resource))
+				{ 
+					resources[resource] = true;
+				}
+			}
+
+			// Example: domain "A", label resource "B", description resource "B" gives ["A", "B"].
+			return new List<string>(resources.Keys);
+		}
+
+    /// <summary>
+    /// Create the localization keys for the <paramref name="entity"/>.
+    /// <note>In the base implementation of adapter, the localization key is determined from the entity name, description and icon.
+    /// <para>The expected resource reference syntax in the XML definition file is "ResourceStringKey":"ResourceFileName".</para>
+    /// </note>
+    /// <note>Translation takes into account the translatable property you choosed.
+    /// <para>If you pass 'Name', 'Name' will be used as key for the translation.</para>
+    /// <para>If you pass 'Description', DescriptionKey will be used as key for the translation.</para>
+    /// <para>If you pass 'Icon', IconKey will be used as key for the translation.</para>
+    /// <para>So both, resource file name and the key for the translation are dependent from the respective parameters.</para>
+    /// <para>Moreover they can be derived from different entities.</para>
+    /// <para>So ResolveResourceFilenames should consider the same parameters and return the suitable resource file names.</para>
+    /// <para></para><strong>
+    /// This is false if you call derived translator plugins via AdapterTreeNode.ExecDialogInterface(, , , , domain).</strong></note>
+    /// </summary>
+    /// <param name="entity"><see cref="AdapterTreeNodeItem"/> for which the setting should be processed.</param>
+    /// <param name="property">Specifies which <see cref="TranslatableProperty"/> is searched for translation.
+    /// Remark: Will be taken into account, too.</param>
+    /// <returns>A dictionary containing entries for the entity. The keys of the dictionary are the entity id keys.
+    /// The translation string is returned within the according value string parameter.</returns>
+    protected override Dictionary<object, string> GetEntityKeys(object entity, TranslatableProperty property)
+    {
+      AdapterTreeNodeItem adapterNavNode = entity as AdapterTreeNodeItem;
+      if (adapterNavNode == null)
+      {
+        throw new NotSupportedException(string.Format("Entity '{0}' is not supported by this TranslatorPlugin", entity));
+      }
+
+      string key = string.Empty;
+      Dictionary<object, string> retVal = new Dictionary<object, string>();
+      switch (property)
+      {
+        case TranslatableProperty.Name:
+          // Name equals the label key because the LabelKey setter writes both, so the label serves
+          // as its own resource key.
+          key = adapterNavNode.Name;
+          retVal.Add(adapterNavNode.Name, key);
+          break;
+        case TranslatableProperty.Description:
+          // A null or empty key leaves the dictionary empty and the default value applies.
+          if (!string.IsNullOrEmpty(adapterNavNode.DescriptionKey))
+          {
+            key = adapterNavNode.DescriptionKey;
+            retVal.Add(adapterNavNode.DescriptionKey, key);
+          }
+          break;
+        case TranslatableProperty.Icon:
+          if (!string.IsNullOrEmpty(adapterNavNode.IconKey))
+          {
+            key = adapterNavNode.IconKey;
+            retVal.Add(adapterNavNode.IconKey, key);
+          }
+          break;
+				// Unlike the category translator, an unsupported property throws here instead of
+				// yielding no keys.
+				default:
+					throw new PropertyNotSupportedException(property.ToString(), entity.ToString());
+			}
+
+			return retVal;
+    }
+
+		/// <summary>
+		/// Return a default value for port length values that will be set if no resource file is found
+		/// or the translation for the plugin entity is not available within the loaded resource files.
+		/// <note>
+		///	<para>In base implementation of adapter: entity name is returned for the property 'Name',
+		///	for other translatableProperties NULL is returned.</para>
+		///	<para> This information is stored afterwards into the Entity (AdapterPropertyNode).</para>
+		/// <para> Advantage: Derived Adapters do not have to implement the same set of static texts again and again.</para>
+		/// <para> Disadvantage: An empty translation file could be provided, without error occurring. The output would be identical to the input.</para>
+		/// </note>
+		/// </summary>
+		/// <param name="entity"><see cref="AdapterTreeNodeItem"/> for which the value should be taken.</param>
+		/// <param name="property">Specifies which <see cref="TranslatableProperty"/> is searched for translation.</param>
+		/// <param name="value">The input value.</param>
+		/// <param name="domain">Given domain, where to search for translations (mergeProject identifier).</param>
+		/// <param name="tc"></param>
+		/// <returns>The default value for the given property.</returns>
+		protected override object GetDefaultReturnValue(object entity, TranslatableProperty property, object value, string domain, ITranslationContext tc)
+    {
+      AdapterTreeNodeItem adapterNavNode = entity as AdapterTreeNodeItem;
+      if (adapterNavNode == null)
+      {
+        throw new NotSupportedException(string.Format("Entity '{0}' is not supported by this TranslatorPlugin", entity));
+      }
+
+      switch (property)
+      {
+        case TranslatableProperty.Name:
+          // Untranslated items fall back to their Name so they still show a label.
+          return adapterNavNode.Name;
+        case TranslatableProperty.Description:
+          return string.Empty;
+        case TranslatableProperty.Icon:
+          return null;
+      }
+      // Reached only for properties other than Name, Description and Icon.
+      return base.GetDefaultReturnValue(entity, property, value, domain, tc);
+    }
+  }
+}
