@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using torneTec.HostCoreServer.DataModelDisplay.Xml;
 using torneTec.HostCoreServer;
-using torneTec.HostCoreServer.DataModelDisplay.IO;
 using System.Reflection;
 using torneTec.HostCoreServer.Translation;
 using torneTec.HostCoreServer.RealTimeApplication;

@@ -3245,7 +3245,7 @@ namespace torneTec.HostCoreServer
                 foreach (DisplayRule displayRule in property.DisplayRules)
                 {
                     if (displayRule.DisplayContext == source.DisplayContext &&
-                        displayRule.DislpaySwitches == DisplaySwitches.Lock)
+                        displayRule.DislpaySwitches == DisplaySwitches.ReadOnly)
                     {
                         return true;
                     }
