@@ -2961,7 +2961,7 @@ namespace torneTec.HostCoreServer
 			}
 			else
 			{
-				return null;
+				return GenerateGenericPropertyValueRange(workingValue, workingValue.Value.GetType());
 			}
 		}
 
