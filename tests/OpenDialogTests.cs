@@ -26,7 +26,7 @@ namespace Tests
             Assert.Equal("IO Board 1234", root.DisplayName);
             Assert.Equal(10, root.HelpId);
             Assert.Equal(new[] { "Run selftest" }, root.ContextMenuItems);
-            Assert.Equal(new[] { "Channels", "Station of Ann" }, Sample.Names(root.TreeNodeItems));
+            Assert.Equal(new[] { "All channels", "Station of Ann" }, Sample.Names(root.TreeNodeItems));
             TreeNodeItem channels = (TreeNodeItem)root.TreeNodeItems[0];
             Assert.Equal(new[] { "Channel 1: Input A", "Channel 2: Output B" }, Sample.Names(channels.TreeNodeItems));
 
