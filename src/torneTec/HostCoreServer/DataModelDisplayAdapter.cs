@@ -2536,7 +2536,12 @@ namespace torneTec.HostCoreServer
         /// <returns>The constructed property node.</returns>
         private AdapterPropertyNode CreatePropertyNode(IWorkingNode workingNode)
         {
-            return new AdapterPropertyNode(workingNode.Name, null);
+            // A refresh matches categories by type path and dependencies, so a category made from
+            // a data model node gets both, its name as the id.
+            AdapterPropertyNode node = new AdapterPropertyNode(workingNode.Name, null);
+            node.XmlDefinition = new Category(workingNode.Name);
+            node.Dependencies = new List<IWorkingValue>();
+            return node;
         }
 
         /// <summary>
