@@ -3,6 +3,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Reflection;
 using torneTec.Common.MessageHandler;
 using torneTec.Common.PropertyConfiguration.Adapter;
@@ -343,9 +344,10 @@ namespace torneTec.HostCoreServer
             get { return consistent.Name; }
         }
 
+        /// <summary>Enabled when the element and all its parents are.</summary>
         public bool Enabled
         {
-            get { return consistent.Enabled; }
+            get { return consistent.Enabled && (parent == null || parent.Enabled); }
         }
 
         public IWorkingElement Parent
@@ -397,7 +399,7 @@ namespace torneTec.HostCoreServer
             return RunCheck(false);
         }
 
-        /// <summary>Checks disabled elements too.</summary>
+        /// <summary>Checks disabled elements as strictly as enabled ones.</summary>
         public CheckResultCode ForcedCheck()
         {
             return RunCheck(true);
@@ -541,8 +543,8 @@ namespace torneTec.HostCoreServer
         }
 
         /// <summary>
-        /// The edited value; setting it raises the consistent value's ActionEvent with this
-        /// working value as sender.
+        /// The edited value; a text is converted to the value's type where it can be. Setting it
+        /// raises the consistent value's ActionEvent with this working value as sender.
         /// </summary>
         public object Value
         {
@@ -550,8 +552,8 @@ namespace torneTec.HostCoreServer
             set
             {
                 object old = this.value;
-                this.value = value;
-                consistent.Raise(this, new ValueChangedActionEventArgs(old, value));
+                this.value = ConvertText(value, consistent.Value);
+                consistent.Raise(this, new ValueChangedActionEventArgs(old, this.value));
             }
         }
 
@@ -580,13 +582,57 @@ namespace torneTec.HostCoreServer
             value = newValue;
         }
 
+        /// <summary>
+        /// A value of another type than the consistent one, or outside its range, fails; a
+        /// disabled value only gives a warning unless the check is forced.
+        /// </summary>
         internal override void CollectCheckResults(List<CheckResult> results, bool forced)
         {
-            if ((Enabled || forced) && Range != null && !Range.Contains(value))
+            object detail = null;
+            if (value != null && consistent.Value != null && value.GetType() != consistent.Value.GetType())
             {
-                results.Add(new CheckResult(CheckResultCode.Failed,
-                    new CheckMessage(Severity.Error, 1, GetPath(null), Text(value), Range)));
+                detail = "not a " + consistent.Value.GetType().Name;
             }
+            else if (Range != null && !Range.Contains(value))
+            {
+                detail = Range;
+            }
+            if (detail != null)
+            {
+                bool failed = Enabled || forced;
+                results.Add(new CheckResult(failed ? CheckResultCode.Failed : CheckResultCode.OkWithWarnings,
+                    new CheckMessage(failed ? Severity.Error : Severity.Warning, failed ? 1 : 2, GetPath(null), Text(value), detail)));
+            }
+        }
+
+        private static object ConvertText(object newValue, object current)
+        {
+            string text = newValue as string;
+            if (text == null || current == null || current is string)
+            {
+                return newValue;
+            }
+            try
+            {
+                if (current is Enum)
+                {
+                    return Enum.Parse(current.GetType(), text);
+                }
+                if (current is IConvertible)
+                {
+                    return System.Convert.ChangeType(text, current.GetType(), CultureInfo.CurrentCulture);
+                }
+            }
+            catch (FormatException)
+            {
+            }
+            catch (OverflowException)
+            {
+            }
+            catch (ArgumentException)
+            {
+            }
+            return newValue;
         }
 
         public override void SimpleCommit()

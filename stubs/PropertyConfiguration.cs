@@ -360,9 +360,14 @@ namespace torneTec.Common.PropertyConfiguration
             return !args.Cancel;
         }
 
+        /// <summary>Shows the adapter's tree again, with the node the adapter selected.</summary>
         public void Refresh()
         {
             Output.WriteLine("[dialog] Refresh");
+            if (adapter.SelectedNode != null)
+            {
+                selected = adapter.SelectedNode;
+            }
         }
 
         public void EnsureVisible(IDataItem item)
