@@ -17,7 +17,7 @@ namespace Tests
             Program program = Sample.Open("Sample.layout", "Channel 2", null);
             PropertyConfiguratorDialog dialog = program.Dialog;
 
-            Assert.Equal("IO Board 1234", dialog.DialogTitle);
+            Assert.Equal("IO Board 1234 (05)", dialog.DialogTitle);
             Assert.Equal("IOBoard.chm", dialog.HelpFile);
             Assert.True(dialog.PropertyInfoBar.Visible);
             Assert.Equal(new[] { ConfigurationStatus.NotConfigured }, program.Source.StatusChanges.ToArray());
