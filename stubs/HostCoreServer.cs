@@ -149,21 +149,11 @@ namespace torneTec.HostCoreServer
         /// <summary>Finds an element by a backslash path relative to this node.</summary>
         public ConsistentElement Find(string path)
         {
-            ConsistentElement current = this;
-            foreach (string name in path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            return DataModelPath.Follow<ConsistentElement>(this, path, delegate(ConsistentElement element, string name)
             {
-                ConsistentNode node = current as ConsistentNode;
-                if (name == ".")
-                {
-                    continue;
-                }
-                current = node == null ? null : node.children.Find(delegate(ConsistentElement c) { return c.Name == name; });
-                if (current == null)
-                {
-                    return null;
-                }
-            }
-            return current;
+                ConsistentNode node = element as ConsistentNode;
+                return node == null ? null : node.children.Find(delegate(ConsistentElement c) { return c.Name == name; });
+            });
         }
 
         internal override WorkingElement CreateWorking(WorkingNode parent, WorkingTree tree)
@@ -309,6 +299,23 @@ namespace torneTec.HostCoreServer
             WorkingValue copy = new WorkingValue(this, parent, tree);
             workingCopies.Add(copy);
             return copy;
+        }
+    }
+
+    internal static class DataModelPath
+    {
+        /// <summary>Follows a backslash path from an element, child by child; "." stays.</summary>
+        public static T Follow<T>(T start, string path, Func<T, string, T> child) where T : class
+        {
+            T current = start;
+            foreach (string name in path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            {
+                if (name != "." && current != null)
+                {
+                    current = child(current, name);
+                }
+            }
+            return current;
         }
     }
 
@@ -458,23 +465,12 @@ namespace torneTec.HostCoreServer
         /// <summary>Finds an element by a backslash path relative to this node.</summary>
         public bool TryGetElement(string path, out IWorkingElement element)
         {
-            IWorkingElement current = this;
-            foreach (string name in path.Split(new char[] { '\\' }, StringSplitOptions.RemoveEmptyEntries))
+            element = DataModelPath.Follow<WorkingElement>(this, path, delegate(WorkingElement current, string name)
             {
                 WorkingNode node = current as WorkingNode;
-                if (name == ".")
-                {
-                    continue;
-                }
-                current = node == null ? null : node.children.Find(delegate(WorkingElement c) { return c.Name == name; });
-                if (current == null)
-                {
-                    element = null;
-                    return false;
-                }
-            }
-            element = current;
-            return true;
+                return node == null ? null : node.children.Find(delegate(WorkingElement c) { return c.Name == name; });
+            });
+            return element != null;
         }
 
         public bool TryGetNode(string name, out IWorkingNode node)
