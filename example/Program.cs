@@ -333,16 +333,7 @@ namespace Example
             {
                 return ((string)value).Replace(Environment.NewLine, "\\n");
             }
-            if (value is System.Collections.IEnumerable)
-            {
-                List<string> texts = new List<string>();
-                foreach (object item in (System.Collections.IEnumerable)value)
-                {
-                    texts.Add(System.Convert.ToString(item));
-                }
-                return "[" + string.Join("; ", texts.ToArray()) + "]";
-            }
-            return System.Convert.ToString(value);
+            return WorkingValue.Text(value);
         }
 
         private static string[] Split(string line)

@@ -654,7 +654,8 @@ namespace torneTec.HostCoreServer
             return original;
         }
 
-        internal static string Text(object value)
+        /// <summary>A value as text; a collection as "[a; b]".</summary>
+        public static string Text(object value)
         {
             if (value is IEnumerable && !(value is string))
             {
