@@ -308,11 +308,15 @@ namespace torneTec.Common.PropertyConfiguration
         }
 
         /// <summary>
-        /// An edit in the grid: the validator decides; an accepted value raises
-        /// PropertyValueChanged, a refused one calls the fail handler.
+        /// An edit in the grid: a read-only or disabled value cannot be edited; else the validator
+        /// decides, an accepted value raises PropertyValueChanged, a refused one calls the fail handler.
         /// </summary>
         public bool Edit(IPropertyValue property, object newValue)
         {
+            if (!Editable(property))
+            {
+                return false;
+            }
             if (ValidatePropertyChangeHandler != null && !ValidatePropertyChangeHandler(property, newValue))
             {
                 if (PropertyValidationFailHandler != null)
@@ -333,12 +337,24 @@ namespace torneTec.Common.PropertyConfiguration
             return true;
         }
 
-        public void ClickButton(IPropertyValue property)
+        /// <summary>A click on a value's button; false when the value is read-only or disabled.</summary>
+        public bool ClickButton(IPropertyValue property)
         {
+            if (!Editable(property))
+            {
+                return false;
+            }
             if (PropertyButtonClicked != null)
             {
                 PropertyButtonClicked(this, new PropertyButtonClickedEventArgs(property));
             }
+            return true;
+        }
+
+        private static bool Editable(IPropertyValue property)
+        {
+            PropertyValue value = property as PropertyValue;
+            return value == null || (!value.ReadOnly && value.Enabled);
         }
 
         public void ClickContextMenu(ITreeNodeItem node, int menuIndex)
