@@ -42,7 +42,20 @@ namespace Example
                 return 2;
             }
             Program program = new Program(args[0], args[1], args.Length > 2 ? args[2] : null, args.Length > 3 ? args[3] : null, Console.Out);
-            program.Open();
+            try
+            {
+                program.Open();
+            }
+            catch (Exception e)
+            {
+                string reason = e.Message;
+                for (Exception inner = e.InnerException; inner != null; inner = inner.InnerException)
+                {
+                    reason += ": " + inner.Message;
+                }
+                Console.WriteLine("The dialog did not open: " + reason);
+                return 1;
+            }
             program.Run(Console.In);
             return 0;
         }
@@ -113,7 +126,10 @@ namespace Example
                     PrintSelected();
                     break;
                 case "click":
-                    dialog.ClickButton(FindProperty(words[1]));
+                    if (!dialog.ClickButton(FindProperty(words[1])))
+                    {
+                        output.WriteLine("refused: the button is read-only or disabled");
+                    }
                     PrintSelected();
                     break;
                 case "menu":
@@ -341,18 +357,21 @@ namespace Example
             List<string> words = new List<string>();
             StringBuilder word = new StringBuilder();
             bool quoted = false;
+            bool hadQuotes = false;
             foreach (char c in line.Trim())
             {
                 if (c == '"')
                 {
                     quoted = !quoted;
+                    hadQuotes = true;
                 }
                 else if (c == ' ' && !quoted)
                 {
-                    if (word.Length > 0)
+                    if (word.Length > 0 || hadQuotes)
                     {
                         words.Add(word.ToString());
                         word.Length = 0;
+                        hadQuotes = false;
                     }
                 }
                 else
@@ -360,7 +379,7 @@ namespace Example
                     word.Append(c);
                 }
             }
-            if (word.Length > 0)
+            if (word.Length > 0 || hadQuotes)
             {
                 words.Add(word.ToString());
             }
