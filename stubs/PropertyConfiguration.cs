@@ -376,11 +376,14 @@ namespace torneTec.Common.PropertyConfiguration
             return !args.Cancel;
         }
 
-        /// <summary>Shows the adapter's tree again, with the node the adapter selected.</summary>
+        /// <summary>
+        /// Shows the adapter's tree again, with the node the adapter selected (once the dialog is
+        /// open).
+        /// </summary>
         public void Refresh()
         {
             Output.WriteLine("[dialog] Refresh");
-            if (adapter.SelectedNode != null)
+            if (adapter != null && adapter.SelectedNode != null)
             {
                 selected = adapter.SelectedNode;
             }

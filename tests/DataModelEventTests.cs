@@ -69,6 +69,23 @@ namespace Tests
             Assert.NotSame(selected, program.Dialog.Selected);
             Assert.Equal("Channel 2: Output B", ((TreeNodeItem)program.Dialog.Selected).DisplayName);
             Assert.Contains("[dialog] EnsureVisible Mode = Output", Sample.Output(program));
+
+            // Under a virtual root, a selected tree node is found again in the new tree.
+            Program virtualRoot = Sample.Create("Monitored.layout", null, null);
+            virtualRoot.Source.LayoutList[0] = new LayoutStruct("Monitored.layout", "VirtualTree");
+            virtualRoot.Open();
+            virtualRoot.Dialog.Select(virtualRoot.FindNode("Board at 21.5/Channel 2"));
+            virtualRoot.Source.Refresh();
+            Assert.Equal("Channel 2", ((TreeNodeItem)virtualRoot.Dialog.Selected).DisplayName);
+
+            // A refresh before the host selected any node.
+            Program unselected = Sample.Create("Sample.layout", null, null);
+            unselected.Adapter.Initialize(unselected.Dialog);
+            unselected.Adapter.BuildDataStructure(unselected.Source, null);
+            unselected.Source.Refresh();
+            // No node was selected, so no pool thread reports hidden properties of one.
+            Thread.Sleep(200);
+            Assert.Contains("[dialog] Refresh", Sample.Output(unselected));
         }
 
         [Fact]

@@ -894,21 +894,23 @@ namespace torneTec.HostCoreServer
         /// <param name="treeNodeItem">The tree node to match.</param>
         /// <param name="reference">The reference to compare with.</param>
         /// <returns></returns>
-        internal static AdapterTreeNodeItem FindMatch(AdapterTreeNodeItem treeNodeItem, AdapterTreeNodeItem reference)
+        internal static AdapterTreeNodeItem FindMatch(ITreeNodeItem treeNodeItem, AdapterTreeNodeItem reference)
         {
             string id = GetTreeNodeId(reference);
+            AdapterTreeNodeItem adapterTreeNodeItem = treeNodeItem as AdapterTreeNodeItem;
 
             // Depth-first search. The first node whose id chain and dependencies match is
-            // returned. Null means no match anywhere in this subtree.
-            if (GetTreeNodeId(treeNodeItem) == id &&
-                AdapterTreeNodeItem.DependenciesMatch(reference.Dependencies, treeNodeItem.Dependencies))
+            // returned. Null means no match anywhere in this subtree. A virtual root only holds
+            // the nodes to search.
+            if (adapterTreeNodeItem != null && GetTreeNodeId(adapterTreeNodeItem) == id &&
+                AdapterTreeNodeItem.DependenciesMatch(reference.Dependencies, adapterTreeNodeItem.Dependencies))
             {
-                return treeNodeItem;
+                return adapterTreeNodeItem;
             }
 
             foreach (ITreeNodeItem item in treeNodeItem.TreeNodeItems)
             {
-                AdapterTreeNodeItem candidate = FindMatch(item as AdapterTreeNodeItem, reference);
+                AdapterTreeNodeItem candidate = FindMatch(item, reference);
                 if (candidate != null)
                 {
                     return candidate;
@@ -1047,7 +1049,7 @@ namespace torneTec.HostCoreServer
                 // Walk the tree from the bottom to the root.
                 while (selectedTreeNode != null && match == null)
                 {
-					match = FindMatch(newRootNodeNode, selectedTreeNode);
+					match = FindMatch(newRootNode, selectedTreeNode);
 					selectedTreeNode = selectedTreeNode.Parent as AdapterTreeNodeItem;
 				}
 
@@ -1066,19 +1068,22 @@ namespace torneTec.HostCoreServer
                 propertyConfigurator.EnsureVisible(selectedNode);
             }
 
-            // Monitored properties of the node selected before the refresh are reported hidden on
-            // a pool thread. This runs after the UI refresh and does not block it.
-            ThreadPool.QueueUserWorkItem(new WaitCallback(delegate(object o)
+            // Monitored properties of the node selected before the refresh, if any, are reported
+            // hidden on a pool thread. This runs after the UI refresh and does not block it.
+            if (lastTreeNodeSelection != null)
             {
-                List<IPropertyItem> propertyItems = new List<IPropertyItem>();
-
-                foreach (IPropertyNode node in lastTreeNodeSelection.PropertyNodes)
+                ThreadPool.QueueUserWorkItem(new WaitCallback(delegate(object o)
                 {
-                    propertyItems.Add(node);
-                }
+                    List<IPropertyItem> propertyItems = new List<IPropertyItem>();
 
-                UpdateVisibility(propertyItems, false);
-            }));
+                    foreach (IPropertyNode node in lastTreeNodeSelection.PropertyNodes)
+                    {
+                        propertyItems.Add(node);
+                    }
+
+                    UpdateVisibility(propertyItems, false);
+                }));
+            }
         }
 
         /// <summary>
