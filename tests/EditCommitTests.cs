@@ -74,6 +74,21 @@ namespace Tests
 
             Assert.True(program.Dialog.Edit(program.FindProperty("Samples"), "7" + Environment.NewLine + "8"));
             Assert.Equal(new List<int> { 7, 8 }, Working(program, "Samples"));
+            // The text as shown ends each element with a line break.
+            Assert.True(program.Dialog.Edit(program.FindProperty("Samples"), "1" + Environment.NewLine + "2" + Environment.NewLine));
+            Assert.Equal(new List<int> { 1, 2 }, Working(program, "Samples"));
+            // A failed check gives back the old elements.
+            Consistent(program, @"Signals\Samples").Range = new WithoutNine();
+            Sample.Console(delegate { Assert.False(program.Dialog.Edit(program.FindProperty("Samples"), "9")); });
+            Assert.Equal(new List<int> { 1, 2 }, Working(program, "Samples"));
+        }
+
+        private class WithoutNine : IRange
+        {
+            public bool Contains(object value)
+            {
+                return !((List<int>)value).Contains(9);
+            }
         }
 
         [Fact]

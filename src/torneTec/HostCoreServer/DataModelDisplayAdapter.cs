@@ -1428,8 +1428,14 @@ namespace torneTec.HostCoreServer
             {
                 // Each line becomes one element. Empty lines are kept, and int.MaxValue means no
                 // limit on the count. Example: "1<NL>2" becomes two elements, each converted with
-                // the UI culture format provider.
+                // the UI culture format provider. The display ends every element with a line
+                // break, so the empty rest after the last one is no element: "1<NL>2<NL>" gives
+                // two elements too.
                 var splitStrings = ((string)newValue).Split(new[] { Environment.NewLine }, int.MaxValue, StringSplitOptions.None);
+                if (splitStrings[splitStrings.Length - 1].Length == 0)
+                {
+                    Array.Resize(ref splitStrings, splitStrings.Length - 1);
+                }
 
                 var innerType = workingValue.Value.GetType().GetGenericArguments()[0];
                 var iCollection = typeof (ICollection<>).MakeGenericType(innerType);
@@ -1440,26 +1446,24 @@ namespace torneTec.HostCoreServer
                 var list = new List<object>(splitStrings.Length);
                 foreach (var s in splitStrings)
                 {
-                    // A line that the inner type cannot parse makes ChangeType throw. The
-                    // collection has not been cleared at this point, so it is still unchanged.
+                    // A line that the inner type cannot parse makes ChangeType throw, and the
+                    // working value's collection stays unchanged.
                     list.Add(System.Convert.ChangeType(s, innerType, formatProvider));
                 }
 
                 innerType.GetMethod("Equals", new[] { innerType });
-                var clearMethodInfo = iCollection.GetMethod("Clear", new Type[0]);
                 var addMethodInfo = iCollection.GetMethod("Add", new[] { innerType });
 
-                // The existing collection is cleared and refilled in place, and that same object
-                // is returned. Because of this, the old value kept for restoring in
-                // OnValidateUserInput refers to the collection that was just refilled.
-                clearMethodInfo.Invoke(workingValue.Value, null);
+                // A new collection of the same type is filled and returned, so the old value kept
+                // for restoring in OnValidateUserInput still holds the old elements.
+                var collection = Activator.CreateInstance(workingValue.Value.GetType());
 
                 foreach (var obj in list)
                 {
-                    addMethodInfo.Invoke(workingValue.Value, new[] {obj});
+                    addMethodInfo.Invoke(collection, new[] {obj});
                 }
 
-                retranslationValue = workingValue.Value;
+                retranslationValue = collection;
 
                 return true;
             }
