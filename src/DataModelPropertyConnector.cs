@@ -117,9 +117,8 @@ namespace torneTec.HostCoreServer.DataModelDisplay
             }
             values.Add(propertyValue);
 
-            // Monitoring is decided only on the first subscription of a consistent value. If the
-            // same value was already subscribed through a dependency, the monitoring handler is
-            // not added later.
+            // A monitored display value gets the monitoring handler even when the same value was
+            // already subscribed through a dependency.
             SubscribeToChangeEvents(workingValue, 
                                     propertyValue.Definition != null &&
                                     propertyValue.Definition.DisplayValue != null &&
@@ -145,8 +144,8 @@ namespace torneTec.HostCoreServer.DataModelDisplay
         #region deregistering
 
         /// <summary>
-        /// Subscribes once per consistent value. Calling it again for an already known value does
-        /// nothing, including ignoring a different monitoring flag.
+        /// Subscribes the change handler once per consistent value. The monitoring handler is
+        /// added, once, whenever a monitored display value is registered.
         /// </summary>
         private void SubscribeToChangeEvents(IWorkingValue workingValue, bool monitoring)
         {
@@ -159,11 +158,13 @@ namespace torneTec.HostCoreServer.DataModelDisplay
                 // Every subscribed value gets the change handler; the monitoring handler is added
                 // on top only for monitored display values.
                 consistentValue.ActionEvent += this.WorkingValueChanged;
+            }
 
-                if (monitoring)
-                {
-                    consistentValue.ActionEvent += this.ConsistentValeChanged;
-                }
+            if (monitoring)
+            {
+                // Removing first keeps a value shown by several monitored rows at one handler.
+                consistentValue.ActionEvent -= this.ConsistentValeChanged;
+                consistentValue.ActionEvent += this.ConsistentValeChanged;
             }
         }
 
@@ -185,17 +186,15 @@ namespace torneTec.HostCoreServer.DataModelDisplay
                     if (treeValues.Count == 0)
                     {
                         emptyValues.Add(key);
-                        // The key is still in the map here, so this call finds it and leaves the
-                        // subscription in place; the same holds in the category and dependency
-                        // loops below.
-                        UnsubscribeFromEventIfNecessary(key);
                     }
                 }
             }
 
+            // The key must be gone before the unsubscribe check, as in the loops below.
             foreach (IWorkingValue emptyValue in emptyValues)
             {
                 this.treeNodeDependencies.Remove(emptyValue);
+                UnsubscribeFromEventIfNecessary(emptyValue);
             }
         }
 
@@ -215,7 +214,6 @@ namespace torneTec.HostCoreServer.DataModelDisplay
                     if (categoryValues.Count == 0)
                     {
                         emptyValues.Add(key);
-                        UnsubscribeFromEventIfNecessary(key);
                     }
                 }
             }
@@ -223,6 +221,7 @@ namespace torneTec.HostCoreServer.DataModelDisplay
             foreach (IWorkingValue emptyValue in emptyValues)
             {
                 this.categoryDependencies.Remove(emptyValue);
+                UnsubscribeFromEventIfNecessary(emptyValue);
             }
         }
 
@@ -240,6 +239,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay
             if (propertyValues.Count == 0)
             {
                 this.propertyValues.Remove(workingValue);
+                // With no row left to show it, the value is no longer monitored, even while other
+                // items still depend on it.
+                ((IConsistentValue)workingValue.ConsistentElement).ActionEvent -= this.ConsistentValeChanged;
                 // Important! Must be called after removing the value from our lists
                 UnsubscribeFromEventIfNecessary(workingValue);
             }
@@ -254,7 +256,6 @@ namespace torneTec.HostCoreServer.DataModelDisplay
                     if (values.Count == 0)
                     {
                         emptyValues.Add(key);
-                        UnsubscribeFromEventIfNecessary(key);
                     }
                 }
             }
@@ -262,6 +263,7 @@ namespace torneTec.HostCoreServer.DataModelDisplay
             foreach (IWorkingValue emptyValue in emptyValues)
             {
                 this.propertyDependencies.Remove(emptyValue);
+                UnsubscribeFromEventIfNecessary(emptyValue);
             }
         }
 
@@ -501,7 +503,7 @@ namespace torneTec.HostCoreServer.DataModelDisplay
             if (treeNodeItem.XmlDefinition.Description != null)
             {
                 string newTreeDescriptionKey = treeNodeItem.VariableSnapshot.Resolve(treeNodeItem.XmlDefinition.Description);
-                if (newTreeDescriptionKey != treeNodeItem.Description)
+                if (newTreeDescriptionKey != treeNodeItem.DescriptionKey)
                 {
                     treeNodeItem.DescriptionKey = newTreeDescriptionKey;
                     treeNodeItem.Description = (string)this.adapter.TranslationContext.Translate(treeNodeItem, Translation.TranslatableProperty.Description, this.adapter.Layout.TranslationDomain);
@@ -544,7 +546,7 @@ namespace torneTec.HostCoreServer.DataModelDisplay
             if (propertyNode.XmlDefinition.Description != null)
             {
                 string newCategoryDescriptionKey = propertyNode.VariableSnapshot.Resolve(propertyNode.XmlDefinition.Description);
-                if (newCategoryDescriptionKey != propertyNode.Description)
+                if (newCategoryDescriptionKey != propertyNode.DescriptionKey)
                 {
                     propertyNode.DescriptionKey = newCategoryDescriptionKey;
                     propertyNode.Description = (string)this.adapter.TranslationContext.Translate(propertyNode, Translation.TranslatableProperty.Description, this.adapter.Layout.TranslationDomain);

@@ -89,6 +89,23 @@ namespace Tests
         }
 
         [Fact]
+        public void MonitorsValuesThatTreeNodesDependOn()
+        {
+            Program program = Sample.Open("Monitored.layout", null, null);
+            program.Dialog.Select(program.FindNode("Board at 21.5/Channel 1"));
+            ConsistentValue temperature = Consistent(program, "Board", @"Channels\Channel 1\Temperature");
+            temperature.MonitoringValue = 23.5;
+            Assert.Equal(23.5, program.FindProperty("Temperature").Value);
+
+            // Channel 1 leaves the tree, while the root's label still depends on its temperature.
+            ((ConsistentNode)program.Source.Contexts["Board"]).Find(@"Channels\Channel 1").Enabled = false;
+            program.Source.Refresh();
+            Assert.Equal(new[] { "Channel 2" }, Sample.Names(program.Dialog.Root.TreeNodeItems));
+            temperature.MonitoringValue = 24.0;
+            Assert.Equal(1, temperature.HandlerCount);
+        }
+
+        [Fact]
         public void RunsCustomActionsOfButtonsAndContextMenus()
         {
             Program program = Sample.Open();

@@ -4,6 +4,7 @@ using Example;
 using torneTec.Common.PropertyConfiguration;
 using torneTec.Common.PropertyConfiguration.Adapter;
 using torneTec.Common.PropertyConfiguration.Controls;
+using torneTec.HostCoreServer;
 using Xunit;
 
 namespace Tests
@@ -107,11 +108,15 @@ namespace Tests
         [Fact]
         public void IteratesWildcardsByElementTypeAndPrunesEmptyNodes()
         {
-            ITreeNodeItem root = Sample.Open("Rules.layout", null, null).Dialog.Root;
+            Program program = Sample.Open("Rules.layout", null, null);
+            ITreeNodeItem root = program.Dialog.Root;
             // "Channels\*" (all elements): "Channel 3" is disabled, "Note" is a value, so its
             // mapping gives no category and the node is pruned; "Info\*" gives its four values,
             // and no nodes.
             Assert.Equal(new[] { "Channel 1", "Channel 2", "Serial", "Variant", "Name", "Location" }, Sample.Names(root.TreeNodeItems));
+            ConsistentNode board = (ConsistentNode)program.Source.Contexts["Board"];
+            // The pruned node no longer listens to the value its label read.
+            Assert.Equal(0, ((ConsistentValue)board.Find(@"Channels\Note")).HandlerCount);
         }
     }
 }
