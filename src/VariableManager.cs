@@ -179,11 +179,11 @@ namespace torneTec.HostCoreServer.DataModelDisplay
         for (int j = 0; j < count; ++j)
         {
           // An empty wildcard cannot produce a first combination; the carry search starts from the
-          // next wildcard (clamped to the last) so earlier positions can still advance.
+          // wildcard before it, so earlier positions can still advance (none: no combination).
           if (enumerableInstances[j].Representation.Count == 0)
           {
             // empty wildcard results
-            i = Math.Min(j + 1, enumerableInstances.Count - 1);
+            i = j - 1;
             initSuccess = false;
             break;
           }
@@ -199,9 +199,6 @@ namespace torneTec.HostCoreServer.DataModelDisplay
       }
 
       int k = i;
-      // Dependencies are rebuilt from the re-evaluations that follow, so values from the previous
-      // combination are not kept.
-      this.dependencies[stackLevel].Clear();
       // When position k can advance, it does so and every later wildcard is stepped once; later
       // wildcards were reset by VariableUpdated, so the step puts them on their first match. If
       // any later one is empty the loop retries k. Once k is exhausted, the carry moves left;
@@ -212,6 +209,19 @@ namespace torneTec.HostCoreServer.DataModelDisplay
         {
           bool tryLowerIteration = true;
           enumerableInstances[k].Iterate();
+          // Dependencies are rebuilt for the new combination, so values from the previous one are
+          // not kept: the variables declared before position k add theirs again, and
+          // VariableUpdated re-evaluates the ones after it.
+          this.dependencies[stackLevel].Clear();
+          List<VariableInstance> instances = this.stackLevelOrder[stackLevel];
+          for (int m = 0; m < instances.IndexOf(enumerableInstances[k]); ++m)
+          {
+            IWorkingValue wValue = ReEvaluate(instances[m], false);
+            if (wValue != null && !this.dependencies[stackLevel].Contains(wValue))
+            {
+              this.dependencies[stackLevel].Add(wValue);
+            }
+          }
           this.VariableUpdated(enumerableInstances[k]);
           for (int l = k + 1; l < count; ++l)
           {

@@ -112,11 +112,16 @@ namespace Tests
             ITreeNodeItem root = program.Dialog.Root;
             // "Channels\*" (all elements): "Channel 3" is disabled, "Note" is a value, so its
             // mapping gives no category and the node is pruned; "Info\*" gives its four values,
-            // and no nodes.
-            Assert.Equal(new[] { "Channel 1", "Channel 2", "Serial", "Variant", "Name", "Location" }, Sample.Names(root.TreeNodeItems));
+            // and no nodes; a wildcard without matches leaves no combination.
+            Assert.Equal(new[] { "Channel 1", "Channel 2", "Serial", "Variant", "Name", "Location", "Channel 1 of Test bench", "Channel 2 of Test bench" },
+                Sample.Names(root.TreeNodeItems));
             ConsistentNode board = (ConsistentNode)program.Source.Contexts["Board"];
             // The pruned node no longer listens to the value its label read.
             Assert.Equal(0, ((ConsistentValue)board.Find(@"Channels\Note")).HandlerCount);
+
+            // Every combination depends on the value declared before the wildcard.
+            ((ConsistentValue)board.Find(@"Info\Name")).Value = "Rig";
+            Assert.Equal(new[] { "Channel 1 of Rig", "Channel 2 of Rig" }, Sample.Names(new List<ITreeNodeItem>(root.TreeNodeItems).GetRange(6, 2)));
         }
     }
 }
