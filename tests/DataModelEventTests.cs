@@ -10,7 +10,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 8 to 11: data model changes, custom actions, selection and dispose.</summary>
+    /// <summary>Data model changes, custom actions, selection and dispose.</summary>
     public class DataModelEventTests
     {
         private static ConsistentValue Consistent(Program program, string context, string path)

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 4 to 7: showing, editing, committing and closing.</summary>
+    /// <summary>Showing, editing, committing and closing.</summary>
     public class EditCommitTests
     {
         private static ConsistentValue Consistent(Program program, string path)

@@ -5,7 +5,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 1: reading a layout file into an XmlLayout.</summary>
+    /// <summary>Reading a layout file into an XmlLayout.</summary>
     public class LayoutParserTests
     {
         [Fact]

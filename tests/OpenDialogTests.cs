@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Job 2: Initialize and BuildDataStructure build the dialog from the layout.</summary>
+    /// <summary>Initialize and BuildDataStructure build the dialog from the layout.</summary>
     public class OpenDialogTests
     {
         [Fact]

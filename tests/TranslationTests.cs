@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Tests
 {
-    /// <summary>Jobs 3 and 4: texts, icons and values through the translation context.</summary>
+    /// <summary>Texts, icons and values through the translation context.</summary>
     public class TranslationTests
     {
         [Fact]
