@@ -2,7 +2,7 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Messages{
     using torneTec.Common.MessageHandler;
     
     /// <summary>
-    /// Every message uses module "Display Adapter", 211 and 41 and differs only by message code,
+    /// Every message uses the adapter's module name and numbers and differs only by message code,
     /// severity and parameters.
     /// </summary>
     public class EmbeddedLayoutIgnored : BaseMessage
@@ -10,9 +10,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Messages{
         public EmbeddedLayoutIgnored(string fileName)
             : base(Severity.Warning)
         {
-            this.ModuleName = "Display Adapter";
-            this.MainModuleNumber = 211;
-            this.SubModuleNumber = 41;
+            this.ModuleName = DataModelDisplayAdapter.ModuleName;
+            this.MainModuleNumber = DataModelDisplayAdapter.MainModuleNumber;
+            this.SubModuleNumber = DataModelDisplayAdapter.SubModuleNumber;
             // Message codes 3 to 8 are used once each below, so each message kind can be told
             // apart by its code.
             this.MessageCode = 3;
@@ -30,9 +30,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Messages{
         public DialogCreationError()
             : base(Severity.Fatal)
         {
-            this.ModuleName = "Display Adapter";
-            this.MainModuleNumber = 211;
-            this.SubModuleNumber = 41;
+            this.ModuleName = DataModelDisplayAdapter.ModuleName;
+            this.MainModuleNumber = DataModelDisplayAdapter.MainModuleNumber;
+            this.SubModuleNumber = DataModelDisplayAdapter.SubModuleNumber;
             this.MessageCode = 4;
             this.DialogFormat = DialogFormat.OnlyBrowserDetails;
         }
@@ -43,9 +43,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Messages{
         public ParseVectorStringError(string elementType)
             : base(Severity.Error)
         {
-            this.ModuleName = "Display Adapter";
-            this.MainModuleNumber = 211;
-            this.SubModuleNumber = 41;
+            this.ModuleName = DataModelDisplayAdapter.ModuleName;
+            this.MainModuleNumber = DataModelDisplayAdapter.MainModuleNumber;
+            this.SubModuleNumber = DataModelDisplayAdapter.SubModuleNumber;
             this.MessageCode = 5;
             this.DialogFormat = DialogFormat.OnlyBrowserDetails;
 
@@ -58,9 +58,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Messages{
         public UnknownParseStringError()
             : base(Severity.Error)
         {
-            this.ModuleName = "Display Adapter";
-            this.MainModuleNumber = 211;
-            this.SubModuleNumber = 41;
+            this.ModuleName = DataModelDisplayAdapter.ModuleName;
+            this.MainModuleNumber = DataModelDisplayAdapter.MainModuleNumber;
+            this.SubModuleNumber = DataModelDisplayAdapter.SubModuleNumber;
             this.MessageCode = 6;
             this.DialogFormat = DialogFormat.OnlyBrowserDetails;
         }
@@ -71,9 +71,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Messages{
         public InputVectorSizeMismatch(int inputVectorSize, int expectedVectorSize)
             : base(Severity.Error)
         {
-            this.ModuleName = "Display Adapter";
-            this.MainModuleNumber = 211;
-            this.SubModuleNumber = 41;
+            this.ModuleName = DataModelDisplayAdapter.ModuleName;
+            this.MainModuleNumber = DataModelDisplayAdapter.MainModuleNumber;
+            this.SubModuleNumber = DataModelDisplayAdapter.SubModuleNumber;
             this.MessageCode = 7;
             this.DialogFormat = DialogFormat.OnlyBrowserDetails;
 
@@ -88,9 +88,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Messages{
         public InvalidConfigurationError(string message)
             : base(Severity.Error)
         {
-            this.ModuleName = "Display Adapter";
-            this.MainModuleNumber = 211;
-            this.SubModuleNumber = 41;
+            this.ModuleName = DataModelDisplayAdapter.ModuleName;
+            this.MainModuleNumber = DataModelDisplayAdapter.MainModuleNumber;
+            this.SubModuleNumber = DataModelDisplayAdapter.SubModuleNumber;
             this.MessageCode = 8;
             // Unlike the other messages, this one uses OnlyDetails.
             this.DialogFormat = DialogFormat.OnlyDetails;

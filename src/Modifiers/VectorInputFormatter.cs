@@ -82,9 +82,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Modifiers{
             if (newVectorSize != oldVectorSize)
             {
                 using (MessageWrapper wrapper = new MessageWrapper(
-                    211,
-                    41,
-                    "Display Adapter"))
+                    DataModelDisplayAdapter.MainModuleNumber,
+                    DataModelDisplayAdapter.SubModuleNumber,
+                    DataModelDisplayAdapter.ModuleName))
                 {
 
                     using (IContext context = wrapper.CreateContext(
@@ -115,9 +115,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Modifiers{
             catch (FormatException)
             {
                 using (MessageWrapper wrapper = new MessageWrapper(
-                    211,
-                    41,
-                    "Display Adapter"))
+                    DataModelDisplayAdapter.MainModuleNumber,
+                    DataModelDisplayAdapter.SubModuleNumber,
+                    DataModelDisplayAdapter.ModuleName))
                 {
 
                     using (IContext context = wrapper.CreateContext(
@@ -133,9 +133,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay.Modifiers{
             catch (OverflowException)
             {
                 using (MessageWrapper wrapper = new MessageWrapper(
-                    211,
-                    41,
-                    "Display Adapter"))
+                    DataModelDisplayAdapter.MainModuleNumber,
+                    DataModelDisplayAdapter.SubModuleNumber,
+                    DataModelDisplayAdapter.ModuleName))
                 {
 
                     using (IContext context = wrapper.CreateContext(

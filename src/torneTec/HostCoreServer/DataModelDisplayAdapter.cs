@@ -123,7 +123,7 @@ namespace torneTec.HostCoreServer
         /// <summary>
         /// Defines the HCS message sub module number of this module.
         /// </summary>
-        internal const int SubMuduleNumber = 41;
+        internal const int SubModuleNumber = 41;
 
         /// <summary>
         /// Defines the HCS module name of this module.
@@ -507,7 +507,7 @@ namespace torneTec.HostCoreServer
             variableManager = new VariableManager(this);
             modifications = new Dictionary<string, ModificationType>();
             #region ComplexDataModelItems
-            messageHandler = MessageHandlerFactory.CreateMessageHandler(MainModuleNumber, SubMuduleNumber, ModuleName);
+            messageHandler = MessageHandlerFactory.CreateMessageHandler(MainModuleNumber, SubModuleNumber, ModuleName);
             #endregion
 		}
 
@@ -826,7 +826,7 @@ namespace torneTec.HostCoreServer
         /// <param name="message"></param>
         internal static void WriteMessage(BaseMessage message)
         {
-            using (MessageWrapper wrapper = new MessageWrapper(MainModuleNumber, SubMuduleNumber, ModuleName))
+            using (MessageWrapper wrapper = new MessageWrapper(MainModuleNumber, SubModuleNumber, ModuleName))
             {
                 wrapper.Submit(message);
             }
