@@ -945,8 +945,7 @@ namespace torneTec.HostCoreServer.DataModelDisplay
             else
             {
                 //open the file from the lookup directories
-                var fileStream = OpenLayoutFile(source);
-                return fileStream;
+                return OpenLayoutFile(source);
             }
         }
         private static Stream OpenLayoutFile(string fileName)

@@ -2099,7 +2099,7 @@ namespace torneTec.HostCoreServer
                                 ThrowResolveExcpetionWithDebugOut(new InvalidLayoutException("Uncategorized property '" + item.Name + "' found."));
                             }
 
-                            node.PropertyNodes.Add((IPropertyNode)propertyNode);
+                            node.PropertyNodes.Add(propertyNode);
                         }
                     }
                 }
@@ -2190,7 +2190,7 @@ namespace torneTec.HostCoreServer
                         DataModelMapping mapping = propertyGridEntry as DataModelMapping;
                         if (mapping != null)
                         {
-                            CreatePropertyItems(mapping, parent, (ICollection<IPropertyItem>)propertyItems);
+                            CreatePropertyItems(mapping, parent, propertyItems);
                         }
                     }
                 }
@@ -3048,9 +3048,7 @@ namespace torneTec.HostCoreServer
 					mi.Invoke(type, new object[] { stepSizeStr, new CultureInfo("en-US") }),
 				};
 
-			IPropertyValueRange retVal = (IPropertyValueRange)pvrCtor.Invoke(args);
-
-			return retVal;
+			return (IPropertyValueRange)pvrCtor.Invoke(args);
 		}
 
         /// <summary>
@@ -3222,7 +3220,7 @@ namespace torneTec.HostCoreServer
             filter.FilterMap = new Dictionary<string, object>(customValueFormatter.FilterMap.Count);
             foreach (KeyValuePair<string, object> pair in customValueFormatter.FilterMap)
             {
-                ((ICollection<KeyValuePair<string, object>>)filter.FilterMap).Add(pair);
+                filter.FilterMap.Add(pair);
             }
 
             return new DisplayValueFormatter(filter) { FormatProvider = customValueFormatter.FormatProvider, Format = customValueFormatter.Format };
