@@ -360,8 +360,6 @@ namespace torneTec.HostCoreServer
                 }
             }
 
-            #region Complex Data Model Items
-
 				// Create data structure.
 			try
 			{
@@ -381,7 +379,6 @@ namespace torneTec.HostCoreServer
 				// Rethrow the error wrapped for the caller.
 				throw new Exception("Error during property creation", oException);
 			}
-            #endregion
         }
 
         /// <summary>
@@ -506,9 +503,7 @@ namespace torneTec.HostCoreServer
             dmPropertyConnector = new DataModelPropertyConnector(this);
             variableManager = new VariableManager(this);
             modifications = new Dictionary<string, ModificationType>();
-            #region ComplexDataModelItems
             messageHandler = MessageHandlerFactory.CreateMessageHandler(MainModuleNumber, SubModuleNumber, ModuleName);
-            #endregion
 		}
 
         /// <summary>
