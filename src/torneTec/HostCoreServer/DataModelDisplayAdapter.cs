@@ -507,7 +507,7 @@ namespace torneTec.HostCoreServer
 		}
 
         /// <summary>
-        /// <see cref="torneTec.Common.PropertyConfiguration.IdataSourceAdapter.RootNode">DataSourceAdapter.RootNode</see>
+        /// <see cref="torneTec.Common.PropertyConfiguration.IDataSourceAdapter.RootNode">DataSourceAdapter.RootNode</see>
         /// </summary>
         /// <remarks>
         /// The <i>RootNode</i> is used by the HCS Configurator to get the data source of
@@ -527,7 +527,7 @@ namespace torneTec.HostCoreServer
         }
 
         /// <summary>
-        /// <see cref="torneTec.Common.PropertyConfiguration.IdataSourceAdapter.SelectedNode">DataSourceAdapter.SelectedNode</see>
+        /// <see cref="torneTec.Common.PropertyConfiguration.IDataSourceAdapter.SelectedNode">DataSourceAdapter.SelectedNode</see>
         /// </summary>
         public ITreeNodeItem SelectedNode
         {
@@ -938,15 +938,15 @@ namespace torneTec.HostCoreServer
             ITreeNodeItem newRootNode = CreatePropertyStructure(displayTree);
             ITreeNodeItem lastTreeNodeSelection = selectedNode;
 
-            AdapterTreeNodeItem newRootNodeNode = newRootNode as AdapterTreeNodeItem;
-            AdapterTreeNodeItem oldTreeNodeItem = rootNode as AdapterTreeNodeItem;
+            AdapterTreeNodeItem newAdapterRoot = newRootNode as AdapterTreeNodeItem;
+            AdapterTreeNodeItem oldAdapterRoot = rootNode as AdapterTreeNodeItem;
 
             // When both roots are adapter nodes, the whole tree is synced from the root.
             // Otherwise, for example with a virtual root, each top-level child is matched against
             // the old root's children.
-            if (newRootNodeNode != null && oldTreeNodeItem != null)
+            if (newAdapterRoot != null && oldAdapterRoot != null)
             {
-                SyncTreeNodeItem(newRootNodeNode, oldTreeNodeItem);
+                SyncTreeNodeItem(newAdapterRoot, oldAdapterRoot);
             }
             else
             {
@@ -1524,8 +1524,8 @@ namespace torneTec.HostCoreServer
 
             // The menu index selects a label. Label, action and sender are kept in maps keyed by
             // that label, in CreateTreeNodeItem.
-            string treeKey = treeNode.ContextMenuItems[args.MenuIndex];
-            CustomActionSource invocationActionSource = treeNode.ContextMenuActions[treeKey];
+            string menuLabel = treeNode.ContextMenuItems[args.MenuIndex];
+            CustomActionSource invocationActionSource = treeNode.ContextMenuActions[menuLabel];
 
             object invocationObj;
             MethodInfo methodInfo;
@@ -1534,7 +1534,7 @@ namespace torneTec.HostCoreServer
             {
                 try
                 {
-                    IWorkingElement value = treeNode.ContextMenuSenders[treeKey];
+                    IWorkingElement value = treeNode.ContextMenuSenders[menuLabel];
                     methodInfo.Invoke(invocationObj, new object[] { value });
                 }
                 catch (Exception)
@@ -1577,10 +1577,10 @@ namespace torneTec.HostCoreServer
                     // Declaration order therefore decides between duplicate ids.
                     foreach (object o in mi.GetCustomAttributes(typeof(AdapterCustomActionAttribute), false))
                     {
-                        AdapterCustomActionAttribute customActionAttiribute = o as AdapterCustomActionAttribute;
+                        AdapterCustomActionAttribute customActionAttribute = o as AdapterCustomActionAttribute;
 
-                        if (customActionAttiribute != null &&
-                            customActionAttiribute.ActionId == customActionSource.ActionId)
+                        if (customActionAttribute != null &&
+                            customActionAttribute.ActionId == customActionSource.ActionId)
                         {
                             methodInfo = mi;
                             return true;
@@ -2864,13 +2864,13 @@ namespace torneTec.HostCoreServer
                 IDictionary<string, object> translationLookupMap = null;
 
                 // If we store the translation in the tags property bag, we are able to retranslate it faster...
-                object tempObject;
+                object storedMap;
                 // The display string is remembered together with the core value, so
                 // RetranslateDisplayValue can map the edited string back. The first core value
                 // stored for a display string is kept.
-                if (workingValue.Tags.TryGetValue(DisplayCoreValueTranslationTagKey, out tempObject))
+                if (workingValue.Tags.TryGetValue(DisplayCoreValueTranslationTagKey, out storedMap))
                 {
-                    translationLookupMap = tempObject as IDictionary<string, object>;
+                    translationLookupMap = storedMap as IDictionary<string, object>;
                 }
                 else
                 {
@@ -2911,10 +2911,10 @@ namespace torneTec.HostCoreServer
         {
             IDictionary<string, object> translationLookupMap;
 
-            object tempObject;
-            if (workingValue.Tags.TryGetValue(DisplayCoreValueTranslationTagKey, out tempObject))
+            object storedMap;
+            if (workingValue.Tags.TryGetValue(DisplayCoreValueTranslationTagKey, out storedMap))
             {
-                translationLookupMap = tempObject as IDictionary<string, object>;
+                translationLookupMap = storedMap as IDictionary<string, object>;
             }
             else
             {
@@ -3394,10 +3394,10 @@ namespace torneTec.HostCoreServer
                 {
                     foreach (object o in mi.GetCustomAttributes(typeof(AdapterCustomValueFormatterAttribute), false))
                     {
-                        AdapterCustomValueFormatterAttribute customActionAttiribute = o as AdapterCustomValueFormatterAttribute;
+                        AdapterCustomValueFormatterAttribute formatterAttribute = o as AdapterCustomValueFormatterAttribute;
 
-                        if (customActionAttiribute != null &&
-                            customActionAttiribute.FormatterId == customActionSource.ActionId)
+                        if (formatterAttribute != null &&
+                            formatterAttribute.FormatterId == customActionSource.ActionId)
                         {
                             methodInfo = mi;
                             return true;
@@ -3433,10 +3433,10 @@ namespace torneTec.HostCoreServer
                 {
                     foreach (object o in mi.GetCustomAttributes(typeof(AdapterCustomValueParserAttribute), false))
                     {
-                        AdapterCustomValueParserAttribute customActionAttiribute = o as AdapterCustomValueParserAttribute;
+                        AdapterCustomValueParserAttribute parserAttribute = o as AdapterCustomValueParserAttribute;
 
-                        if (customActionAttiribute != null &&
-                            customActionAttiribute.ParserId == customActionSource.ActionId)
+                        if (parserAttribute != null &&
+                            parserAttribute.ParserId == customActionSource.ActionId)
                         {
                             methodInfo = mi;
                             return true;
