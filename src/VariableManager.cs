@@ -100,9 +100,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay
       int stackLevel = this.variableStack.Count;
       for (int i = 1; i <= stackLevel; ++i)
       {
-        foreach (IWorkingValue varDef in this.dependencies[i])
+        foreach (IWorkingValue dependency in this.dependencies[i])
         {
-          checkExist[varDef] = true;
+          checkExist[dependency] = true;
         }
       }
       return checkExist.Keys;
@@ -400,9 +400,9 @@ namespace torneTec.HostCoreServer.DataModelDisplay
       string wildcard = dataModelWildcard.WildcardToken;
       string dataModelPath = dataModelWildcard.DataModelSource.Path;
       dataModelPath = SubstituteVariables(dataModelPath);
-      int pathPosLastDash = dataModelPath.LastIndexOf(@"\");
-      string path = dataModelPath.Substring(0, pathPosLastDash + 1);
-      string nameWithWildcard = dataModelPath.Substring(pathPosLastDash + 1);
+      int pathPosLastBackslash = dataModelPath.LastIndexOf(@"\");
+      string path = dataModelPath.Substring(0, pathPosLastBackslash + 1);
+      string nameWithWildcard = dataModelPath.Substring(pathPosLastBackslash + 1);
       string namePrefix = nameWithWildcard.Substring(0, nameWithWildcard.IndexOf(wildcard));
       string nameSuffix = nameWithWildcard.Substring(nameWithWildcard.IndexOf(wildcard) + wildcard.Length);
       IWorkingNode node = this.adapter.GetWorkingElement(new DataModelSource(dataModelWildcard.DataModelSource.Context, path), this) as IWorkingNode;
@@ -529,15 +529,15 @@ namespace torneTec.HostCoreServer.DataModelDisplay
       for (int i = 1; i <= variableStack.Count; ++i)
       {
         IDictionary<string, VariableInstance> variableInstances = new Dictionary<string, VariableInstance>();
-        List<VariableInstance> iteratableInstances = new List<VariableInstance>();
+        List<VariableInstance> orderedInstances = new List<VariableInstance>();
         foreach (VariableInstance varInst in this.stackLevelOrder[i])
         {
           VariableInstance snapshotVariableInstance = new VariableInstance(varInst.Variable, varInst.Value);
           variableInstances.Add(snapshotVariableInstance.Variable.Id, snapshotVariableInstance);
-          iteratableInstances.Add(snapshotVariableInstance);
+          orderedInstances.Add(snapshotVariableInstance);
         }
         snapshotManager.variableStack.Push(variableInstances);
-        snapshotManager.stackLevelOrder[i] = iteratableInstances;
+        snapshotManager.stackLevelOrder[i] = orderedInstances;
         // Copies the list object; the working values themselves are shared.
         snapshotManager.dependencies[i] = new List<IWorkingValue>(this.dependencies[i]);
       }
@@ -579,10 +579,10 @@ namespace torneTec.HostCoreServer.DataModelDisplay
         {
           foreach (object attribute in method.GetCustomAttributes(typeof(AdapterStringModifierAttribute), false))
           {
-            AdapterStringModifierAttribute stringeModifierAttr = attribute as AdapterStringModifierAttribute;
-            if (stringeModifierAttr != null)
+            AdapterStringModifierAttribute stringModifierAttr = attribute as AdapterStringModifierAttribute;
+            if (stringModifierAttr != null)
             {
-              if (stringeModifierAttr.StringModifierId == customAction.ActionId)
+              if (stringModifierAttr.StringModifierId == customAction.ActionId)
               {
                 return method;
               }
