@@ -569,7 +569,7 @@ namespace torneTec.HostCoreServer.DataModelDisplay
         private PropertyItemChangedEventArgs UpdatePropertyValue(AdapterPropertyValue propertyValue, object value, bool userRequestedChange)
         {
             // ChangedValue is always reported, even when the display value compares equal.
-            PropertyItemChangeStates changeArgs = PropertyItemChangeStates.ChangedValue;
+            PropertyItemChangeStates changeState = PropertyItemChangeStates.ChangedValue;
 
             IWorkingValue workingValue = propertyValue.WorkingValue;
             // The row's value is taken from the adapter's display value for its own working value;
@@ -582,17 +582,17 @@ namespace torneTec.HostCoreServer.DataModelDisplay
                 propertyValue.Value = propertyValueNew;
             }
 
-            string translate = (string)this.adapter.TranslationContext.Translate(workingValue, Translation.TranslatableProperty.Name);
-            if (translate != propertyValue.DisplayName)
+            string translated = (string)this.adapter.TranslationContext.Translate(workingValue, Translation.TranslatableProperty.Name);
+            if (translated != propertyValue.DisplayName)
             {
-                changeArgs |= PropertyItemChangeStates.ChangedName;
-                propertyValue.DisplayName = translate;
+                changeState |= PropertyItemChangeStates.ChangedName;
+                propertyValue.DisplayName = translated;
             }
 
-            translate = (string)this.adapter.TranslationContext.Translate(workingValue, Translation.TranslatableProperty.Description);
-            if (translate != propertyValue.Description)
+            translated = (string)this.adapter.TranslationContext.Translate(workingValue, Translation.TranslatableProperty.Description);
+            if (translated != propertyValue.Description)
             {
-                propertyValue.Description = translate;
+                propertyValue.Description = translated;
             }
 
             InfoBar infoBar;
@@ -627,7 +627,7 @@ namespace torneTec.HostCoreServer.DataModelDisplay
                 propertyValue.Modified = ModificationType.DependendModified;
             }
 
-            return new PropertyItemChangedEventArgs(propertyValue, changeArgs);
+            return new PropertyItemChangedEventArgs(propertyValue, changeState);
         }
 
         private void UpdateMonitoringValue(IWorkingValue workingValue, object value)
@@ -690,32 +690,32 @@ namespace torneTec.HostCoreServer.DataModelDisplay
         {
             int i = 0;
             int j = 0;
-            foreach (IList<AdapterPropertyValue> propertiesP in this.propertyValues.Values)
+            foreach (IList<AdapterPropertyValue> registeredItems in this.propertyValues.Values)
             {
-                j += propertiesP.Count;
+                j += registeredItems.Count;
             }
 
             i = 0;
             j = 0;
-            foreach (IList<AdapterTreeNodeItem> propertiesP in this.treeNodeDependencies.Values)
+            foreach (IList<AdapterTreeNodeItem> registeredItems in this.treeNodeDependencies.Values)
             {
-                j += propertiesP.Count;
+                j += registeredItems.Count;
             }
 
             i += j;
 
             j = 0;
-            foreach (IList<AdapterPropertyNode> propertiesP in this.categoryDependencies.Values)
+            foreach (IList<AdapterPropertyNode> registeredItems in this.categoryDependencies.Values)
             {
-                j += propertiesP.Count;
+                j += registeredItems.Count;
             }
 
             i += j;
 
             j = 0;
-            foreach (IList<AdapterPropertyValue> propertiesP in this.propertyDependencies.Values)
+            foreach (IList<AdapterPropertyValue> registeredItems in this.propertyDependencies.Values)
             {
-                j += propertiesP.Count;
+                j += registeredItems.Count;
             }
 
             i += j;

@@ -52,7 +52,7 @@ namespace torneTec.HostCoreServer.Translation
     {
       // The cast result is used without a null check, so an entity of another type fails here with
       // a NullReferenceException rather than the NotSupportedException the other overrides throw.
-      AdapterPropertyNode adapterNavNode = entity as AdapterPropertyNode;
+      AdapterPropertyNode categoryNode = entity as AdapterPropertyNode;
       // Keys act as an ordered set: repeated assignment of the same file name keeps one entry, so
       // the domain plus up to three distinct resources fit the initial capacity of 4.
       Dictionary<string, bool> resources = new Dictionary<string, bool>(4);
@@ -66,24 +66,24 @@ namespace torneTec.HostCoreServer.Translation
 
       // Label is dereferenced without a null check, unlike Description and Icon, so every XML
       // definition handled here must carry a Label.
-      string resource = adapterNavNode.XmlDefinition.Label.Resource;
+      string resource = categoryNode.XmlDefinition.Label.Resource;
       if (!string.IsNullOrEmpty(resource))
       {
         resources[resource] = true;
       }
       // Description and Icon are optional in the XML definition; a missing element or an empty
       // resource name adds nothing.
-      if (adapterNavNode.XmlDefinition.Description != null)
+      if (categoryNode.XmlDefinition.Description != null)
       {
-        resource = adapterNavNode.XmlDefinition.Description.Resource;
+        resource = categoryNode.XmlDefinition.Description.Resource;
         if (!string.IsNullOrEmpty(resource))
         {
           resources[resource] = true;
         }
       }
-      if (adapterNavNode.XmlDefinition.Icon != null)
+      if (categoryNode.XmlDefinition.Icon != null)
       {
-        resource = adapterNavNode.XmlDefinition.Icon.Resource;
+        resource = categoryNode.XmlDefinition.Icon.Resource;
         if (!string.IsNullOrEmpty(resource))
         {
           resources[resource] = true;
@@ -118,8 +118,8 @@ namespace torneTec.HostCoreServer.Translation
     protected override Dictionary<object, string> GetEntityKeys(object entity, TranslatableProperty property)
     {
       // Unlike ResolveResourceFilenames, this override rejects foreign entities explicitly.
-      AdapterPropertyNode adapterNavNode = entity as AdapterPropertyNode;
-      if (adapterNavNode == null)
+      AdapterPropertyNode categoryNode = entity as AdapterPropertyNode;
+      if (categoryNode == null)
       {
         throw new NotSupportedException(string.Format("Entity '{0}' is not supported by this TranslatorPlugin", entity));
       }
@@ -132,23 +132,23 @@ namespace torneTec.HostCoreServer.Translation
         case TranslatableProperty.Name:
           // The Name key is the node's Name, which the LabelKey setter keeps equal to the label
           // key, so the label doubles as its own resource key.
-          key = adapterNavNode.Name;
-          retVal.Add(adapterNavNode.Name, key);
+          key = categoryNode.Name;
+          retVal.Add(categoryNode.Name, key);
           break;
         case TranslatableProperty.Description:
           // An empty or null key yields an empty dictionary, so the translator finds no key and
           // falls back to GetDefaultReturnValue.
-          if (!string.IsNullOrEmpty(adapterNavNode.DescriptionKey))
+          if (!string.IsNullOrEmpty(categoryNode.DescriptionKey))
           {
-            key = adapterNavNode.DescriptionKey;
-            retVal.Add(adapterNavNode.DescriptionKey, key);
+            key = categoryNode.DescriptionKey;
+            retVal.Add(categoryNode.DescriptionKey, key);
           }
           break;
         case TranslatableProperty.Icon:
-          if (!string.IsNullOrEmpty(adapterNavNode.IconKey))
+          if (!string.IsNullOrEmpty(categoryNode.IconKey))
           {
-            key = adapterNavNode.IconKey;
-            retVal.Add(adapterNavNode.IconKey, key);
+            key = categoryNode.IconKey;
+            retVal.Add(categoryNode.IconKey, key);
           }
           break;
         // Unsupported properties return an empty dictionary here, whereas the tree item translator
@@ -180,8 +180,8 @@ namespace torneTec.HostCoreServer.Translation
     /// <returns>The default value for the given property.</returns>
     protected override object GetDefaultReturnValue(object entity, TranslatableProperty property, object value, string domain, ITranslationContext tc)
     {
-      AdapterPropertyNode adapterNavNode = entity as AdapterPropertyNode;
-      if (adapterNavNode == null)
+      AdapterPropertyNode categoryNode = entity as AdapterPropertyNode;
+      if (categoryNode == null)
       {
         throw new NotSupportedException(string.Format("Entity '{0}' is not supported by this TranslatorPlugin", entity));
       }
@@ -191,7 +191,7 @@ namespace torneTec.HostCoreServer.Translation
         // Returning the Name lets a label show untranslated when no resource file or entry is
         // found.
         case TranslatableProperty.Name:
-          return adapterNavNode.Name;
+          return categoryNode.Name;
         case TranslatableProperty.Description:
           // Description falls back to an empty string rather than null, while Icon falls back to
           // null.
