@@ -2887,7 +2887,7 @@ namespace torneTec.HostCoreServer
                 ControlType controlType = ControlType.Checkbox;
 
                 if (property != null && property.DisplayValue != null &&
-                    property.DisplayValue != null && property.DisplayValue.Control != null)
+                    property.DisplayValue.Control != null)
                 {
                     controlType = property.DisplayValue.Control.ControlType;
                 }
